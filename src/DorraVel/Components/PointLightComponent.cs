@@ -1,0 +1,14 @@
+using System.Numerics;
+using DorraVel.Renderer;
+using DorraVel.ECS;
+
+namespace DorraVel.Components;
+
+internal struct PointLightComponent
+{
+	/// <summary>
+	/// The light's contribution is its colour scaled by intencity.
+	/// </summary>
+	public Vector3 color;
+	public float intencity;
+}

@@ -1,0 +1,19 @@
+using Silk.NET.Core.Native;
+using Silk.NET.OpenGLES;
+using System.Numerics;
+using DorraVel.ECS;
+using Arch.Core;
+using Arch.Core.Extensions;
+using DorraVel.Util;
+using DorraVel.FSM;
+
+namespace DorraVel.Renderer;
+
+/// <summary>
+/// This is a separate type from the script's CameraView enum.
+/// </summary>
+public enum CameraType
+{
+	Perspective,
+	Orthographic
+}

@@ -1,0 +1,8 @@
+namespace DorraVel.Renderer;
+
+public unsafe class Framebuffer
+{
+    public Framebuffer()
+    {
+    }
+}

@@ -1,0 +1,23 @@
+using System.Numerics;
+using DorraVel.Components;
+using DorraVel.ECS;
+using DorraVel.FSM;
+using DorraVel.FSM.States;
+using DorraVel.Renderer;
+using DorraVel.UI;
+using DorraVel.Util;
+
+namespace Solribex.Presentation.View.DorraVel.Scripts;
+
+/// <summary>
+/// Ortographic is spelled that way in this enum; code that refers to it must use this name.
+/// </summary>
+enum CameraView {
+	Perspective,
+	Ortographic
+}
+
+enum CameraState {
+	ReadKey,
+	Animation,
+}
