@@ -21,6 +21,7 @@ using DorraVel.Renderer;
 using static DorraVel.Renderer.Shader;
 
 using Schema = glTFLoader.Schema;
+using Buffer = System.Buffer;
 
 namespace DorraVel;
 

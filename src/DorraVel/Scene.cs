@@ -6,6 +6,7 @@ using DorraVel.Components;
 using DorraVel.Renderer;
 
 using static DorraVel.Renderer.VertexArray;
+using Buffer = DorraVel.Renderer.Buffer;
 
 namespace DorraVel;
 

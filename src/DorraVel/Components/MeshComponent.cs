@@ -3,7 +3,6 @@ using Silk.NET.OpenGLES;
 using Arch.Core;
 using Arch.Core.Extensions;
 using DorraVel.Components;
-using DorraVel.ECS;
 using DorraVel.Renderer;
 
 namespace DorraVel.Components;

@@ -1,6 +1,5 @@
 using System.Numerics;
 using DorraVel.Renderer;
-using DorraVel.ECS;
 
 namespace DorraVel.Components;
 

@@ -1,11 +1,9 @@
 using Silk.NET.Core.Native;
 using Silk.NET.OpenGLES;
 using System.Numerics;
-using DorraVel.ECS;
 using Arch.Core;
 using Arch.Core.Extensions;
 using DorraVel.Util;
-using DorraVel.FSM;
 
 namespace DorraVel.Renderer;
 

@@ -44,9 +44,9 @@ public static class RendererCommand
         unsafe
         {
             if (buffer != null)
-                GPUContext.GL.DrawElements(vertexArray.GetPrimitive(), count, DrawElementsType.UnsignedInt, null);
+                GPUContext.GL.DrawElements((PrimitiveType)vertexArray.GetPrimitive(), count, DrawElementsType.UnsignedInt, null);
             else
-                GPUContext.GL.DrawArrays(vertexArray.GetPrimitive(), 0, count);
+                GPUContext.GL.DrawArrays((PrimitiveType)vertexArray.GetPrimitive(), 0, count);
         }
     }
 

@@ -31,21 +31,21 @@ namespace DorraVel.Renderer
 
         private uint spo;
 
-        public Shader(string vertexSrc, string fragmentSrc) : this(vertexSrc, fragmentSrc, new List<string>()) { }
+        public Shader(string vertexShaderSource, string fragmentShaderSource) : this(vertexShaderSource, fragmentShaderSource, new List<string>()) { }
         /// <summary>
         /// Transform feedback varyings must be declared before LinkProgram, because GL only applies
         /// them at link time; an empty list skips the call.
         /// </summary>
-        public Shader(string vertexSrc, string fragmentSrc, List<string> feedbackVaryings)
+        public Shader(string vertexShaderSource, string fragmentShaderSource, List<string> outVariables)
         {
-            uint vertexShader = LoadShader(ShaderType.VertexShader, vertexSrc);
-            uint fragmentShader = LoadShader(ShaderType.FragmentShader, fragmentSrc);
+            uint vertexShader = LoadShader(ShaderType.VertexShader, vertexShaderSource);
+            uint fragmentShader = LoadShader(ShaderType.FragmentShader, fragmentShaderSource);
 
             spo = GPUContext.GL.CreateProgram();
             GPUContext.GL.AttachShader(spo, vertexShader);
             GPUContext.GL.AttachShader(spo, fragmentShader);
-            if (feedbackVaryings.Count > 0)
-                GPUContext.GL.TransformFeedbackVaryings(spo, (uint)feedbackVaryings.Count, feedbackVaryings.ToArray(), TransformFeedbackBufferMode.InterleavedAttribs);
+            if (outVariables.Count > 0)
+                GPUContext.GL.TransformFeedbackVaryings(spo, (uint)outVariables.Count, outVariables.ToArray(), TransformFeedbackBufferMode.InterleavedAttribs);
             GPUContext.GL.LinkProgram(spo);
 
             // A zero link status throws with the program info log, and the compiled shaders are

@@ -372,13 +372,13 @@ namespace DorraVel.Renderer
         /// Selects unit Texture0 + slot before binding, so slot 3 means GL_TEXTURE3, matching a
         /// sampler uniform set to 3.
         /// </summary>
-        public void Bind(uint slot)
+        public void Bind(uint slot = 0)
         {
             GPUContext.GL.ActiveTexture((TextureUnit)((uint)TextureUnit.Texture0 + slot));
             GPUContext.GL.BindTexture(type, tbo);
         }
 
-        public void Unbind(uint slot)
+        public void Unbind(uint slot = 0)
         {
             GPUContext.GL.ActiveTexture((TextureUnit)((uint)TextureUnit.Texture0 + slot));
             GPUContext.GL.BindTexture(type, 0);

@@ -26,19 +26,20 @@ public partial class MainView : UserControl
     }
 
     /// <summary>
-    /// Wired to the View button; the two below handle "+" and "-".
+    /// Wired to the View button; the two below handle "+" and "-". They do nothing until the GL view
+    /// has initialised its camera controller.
     /// </summary>
     private void Button_Click(object? sender, RoutedEventArgs e)
     {
-        
+        map3d.CameraController?.ChangeView();
     }
 
     private void Button_Click_1(object? sender, RoutedEventArgs e)
     {
-        
+        map3d.CameraController?.ZoomIn();
     }
     private void Button_Click_2(object? sender, RoutedEventArgs e)
     {
-        
+        map3d.CameraController?.ZoomOut();
     }
 }

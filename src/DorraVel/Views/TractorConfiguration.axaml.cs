@@ -46,6 +46,11 @@ public class TractorConfiguration : GPUAcceleratedComponent
 
     private Vector3 seed;
 
+    /// <summary>
+    /// Drives the camera entity; null until OnInit has run.
+    /// </summary>
+    internal CameraController? CameraController { get; private set; }
+
     public TractorConfiguration()
     {
         // Resource paths such as "Assets/..." resolve against this assembly, so this runs before
@@ -84,7 +89,7 @@ public class TractorConfiguration : GPUAcceleratedComponent
 
         particleShader.Bind();
 
-        particleRenderShader.SetVector3f("initialRandomGeneratorSeed", seed);
+        particleShader.SetVector3f("initialRandomGeneratorSeed", seed);
 
         particleRenderShader.Unbind();
 
@@ -115,6 +120,10 @@ public class TractorConfiguration : GPUAcceleratedComponent
         cameraTransform.worldTransform = cameraTransform.localTransform;
 
         scene.MainCamera = camera;
+
+        CameraController = new() { Entity = camera };
+        camera.Add(new ScriptComponet { behaviour = CameraController });
+        CameraController.OnCreate();
 
         var meshEntity = ResourceLoader.LoadModel("Assets/Arrow.gltf");
 
@@ -147,6 +156,9 @@ public class TractorConfiguration : GPUAcceleratedComponent
         // Meshes are drawn first with depth testing on, so later passes can be ordered against
         // them.
         RendererCommand.ClearBuffers(33, 33, 33, 255);
+
+        // Scripts run first so the camera's new pose is drawn in this frame.
+        ScriptSystem.Update();
 
         RenderSystem.Update();
 
@@ -190,6 +202,7 @@ public class TractorConfiguration : GPUAcceleratedComponent
         // The view-projection matrix is read from the camera entity each frame, so changes to its
         // camera or transform show up at once.
         particleRenderShader.SetMatrix4f("projectionView", camera2.GetProjectionViewMatrix(cameraTransform2.worldTransform));
+        particleRenderShader.SetMatrix4f("model", Matrix4x4.Identity);
 
         particleTexture.Bind();
         

@@ -1,10 +1,6 @@
 using System.Numerics;
 using DorraVel.Components;
-using DorraVel.ECS;
-using DorraVel.FSM;
-using DorraVel.FSM.States;
 using DorraVel.Renderer;
-using DorraVel.UI;
 using DorraVel.Util;
 
 namespace Solribex.Presentation.View.DorraVel.Scripts;

@@ -1,0 +1,12 @@
+#version 300 es
+// TriangleBatch2D: outputs the interpolated vertex colour.
+precision highp float;
+
+in vec4 color;
+
+out vec4 fragColor;
+
+void main()
+{
+    fragColor = color;
+}
