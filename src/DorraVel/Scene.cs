@@ -95,7 +95,7 @@ public class Scene
         nodeTransform.localTransform = node.Transform;
         // The world transform is computed once from the parent's world transform at append time.
         // It does not follow later changes to the parent.
-        nodeTransform.worldTransform = root.Get<TransformComponent>().worldTransform.Apply(node.Transform);
+        nodeTransform.worldTransform = node.Transform.Apply(root.Get<TransformComponent>().worldTransform);
 
         //reparent
         this.root.RemoveRelationship<ParentOf>(nodeEntity);

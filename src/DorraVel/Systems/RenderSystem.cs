@@ -156,11 +156,11 @@ namespace DorraVel.Systems
                 new FloatImageData[6],
                 new FloatImageData[6],
                 new FloatImageData[6],
-                new FloatImageData[6],
                 new FloatImageData[6]
             ];
 
-            // Only mips 0 to 3 are loaded, so the fifth array stays empty.
+            // Mips 0 to 3 are loaded, one array each; an empty extra level would leave the cube map
+            // incomplete.
             for (int mip = 0; mip < 4; mip++)
                 for (int i = 0; i < 6; i++)
                     environmentFaces[mip][i] = ResourceLoader.LoadFloatImage($"Assets/Environment_Map/{faceDirections[i]}_mip{mip}.hdr");
