@@ -13,6 +13,7 @@ using Avalonia.Threading;
 using Avalonia.VisualTree;
 using DorraVel.Components;
 using DorraVel.Geometry;
+using DorraVel.Renderer;
 using DorraVel.Views;
 using Solribex.Presentation.View.Components.Avalonia;
 using Solribex.Presentation.View.DorraVel.Views;
@@ -96,17 +97,34 @@ public class WindowTests(ProgramWindow program)
         Assert.StartsWith("FPS: ", fps);
         Assert.True(double.Parse(fps["FPS: ".Length..], NumberStyles.Number, CultureInfo.CurrentCulture) > 0);
 
-        var (origin, size) = OnUI(() => (program.Map3D.PointToScreen(new Point()), program.Map3D.Bounds.Size));
-        var path = Path.Combine(Path.GetTempPath(), "dorravel-window.png");
-        Process.Start("import", ["-window", "root", path])!.WaitForExit();
-        var shot = Decode(File.ReadAllBytes(path));
-
+        var (shot, origin, size) = Screenshot();
         var background = Enumerable.Range(0, (int)size.Height).SelectMany(y => Enumerable.Range(0, (int)size.Width)
                 .Select(x => Pixel(shot, origin.X + x, origin.Y + y)))
             .GroupBy(pixel => pixel).MaxBy(group => group.Count())!.Key;
         Assert.Equal(((byte)33, (byte)33, (byte)33), background);
 
-        // The outline's fourth segment, in the orthographic camera's pixels centred on the view.
+        AssertOutlineIsWhite(shot, origin, size);
+
+        var view = OnUI(() => program.MainView.GetLogicalDescendants().OfType<Button>().First(button => (button.Content as TextBlock)?.Text == "View"));
+        OnUI(() => { view.RaiseEvent(new RoutedEventArgs(Button.ClickEvent)); return true; });
+        Thread.Sleep(4000);
+        var camera = OnUI(() => scene.MainCamera.Get<TransformComponent>().worldTransform.Position);
+        Assert.True(Vector3.Distance(new Vector3(0, 10, 0.1f), camera) < 1e-3f, camera.ToString());
+    }
+
+    private (ImageResult, PixelPoint, Size) Screenshot()
+    {
+        var (origin, size) = OnUI(() => (program.Map3D.PointToScreen(new Point()), program.Map3D.Bounds.Size));
+        var path = Path.Combine(Path.GetTempPath(), "dorravel-window.png");
+        Process.Start("import", ["-window", "root", path])!.WaitForExit();
+        return (Decode(File.ReadAllBytes(path)), origin, size);
+    }
+
+    /// <summary>
+    /// The outline's fourth segment, in the orthographic camera's pixels centred on the view.
+    /// </summary>
+    private static void AssertOutlineIsWhite(ImageResult shot, PixelPoint origin, Size size)
+    {
         var outline = Polyline2D.Create(Polyline2DTests.Outline, 10, Polyline2D.JointStyle.MITER, Polyline2D.EndCapStyle.BUTT, false);
         foreach (var triangle in outline.Skip(18).Take(6).Chunk(3))
         {
@@ -114,12 +132,20 @@ public class WindowTests(ProgramWindow program)
             var pixel = Pixel(shot, origin.X + (int)(size.Width / 2 + centre.X), origin.Y + (int)(size.Height / 2 - centre.Y));
             Assert.True(pixel.Item1 > 250 && pixel.Item2 > 250 && pixel.Item3 > 250, $"{pixel} at {centre}");
         }
+    }
 
-        var view = OnUI(() => program.MainView.GetLogicalDescendants().OfType<Button>().First(button => (button.Content as TextBlock)?.Text == "View"));
-        OnUI(() => { view.RaiseEvent(new RoutedEventArgs(Button.ClickEvent)); return true; });
-        Thread.Sleep(4000);
-        var camera = OnUI(() => scene.MainCamera.Get<TransformComponent>().worldTransform.Position);
-        Assert.True(Vector3.Distance(new Vector3(0, 10, 0.1f), camera) < 1e-3f, camera.ToString());
+    [Fact]
+    public void ResizeRebuildsBothCameras()
+    {
+        var window = OnUI(() => (Window)program.MainView.Parent!);
+        OnUI(() => (window.Width, window.Height) = (820, 520));
+        Thread.Sleep(1500);
+
+        var (shot, origin, size) = Screenshot();
+        Assert.Equal(new Size(820, 520), size);
+        AssertOutlineIsWhite(shot, origin, size);
+        var projection = OnUI(() => Scene.CurrentScene.MainCamera.Get<Camera>().GetProjectionMatrix());
+        Assert.Equal(820.0 / 520, projection.M22 / projection.M11, 3);
     }
 
     [Fact]
