@@ -19,14 +19,14 @@ public class Relationship<T> : IEnumerable<KeyValuePair<Entity, T>>
 
 public static class EntityRelationshipExtensions
 {
-    public static void AddRelationship<T>(this Entity source, Entity target, T relationship = default!)
+    public static void AddRelationship<T>(this Entity source, Entity target)
     {
         var world = World.Of(source);
         if (!world.Has<Relationship<T>>(source))
             world.Set(source, new Relationship<T>());
         var pairs = world.Get<Relationship<T>>(source).Pairs;
         pairs.RemoveAll(pair => pair.Key == target);
-        pairs.Add(new(target, relationship));
+        pairs.Add(new(target, default!));
     }
 
     public static void RemoveRelationship<T>(this Entity source, Entity target)

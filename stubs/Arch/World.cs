@@ -113,19 +113,25 @@ public class World
 
     public void Query<T0>(in QueryDescription description, ForEach<T0> forEach)
     {
+        var s0 = StorageOf<T0>();
         foreach (var i in Matching(description))
-            forEach(ref StorageOf<T0>().Values[i]);
+            forEach(ref s0.Values[i]);
     }
 
     public void Query<T0, T1>(in QueryDescription description, ForEach<T0, T1> forEach)
     {
+        var s0 = StorageOf<T0>();
+        var s1 = StorageOf<T1>();
         foreach (var i in Matching(description))
-            forEach(ref StorageOf<T0>().Values[i], ref StorageOf<T1>().Values[i]);
+            forEach(ref s0.Values[i], ref s1.Values[i]);
     }
 
     public void Query<T0, T1, T2>(in QueryDescription description, ForEach<T0, T1, T2> forEach)
     {
+        var s0 = StorageOf<T0>();
+        var s1 = StorageOf<T1>();
+        var s2 = StorageOf<T2>();
         foreach (var i in Matching(description))
-            forEach(ref StorageOf<T0>().Values[i], ref StorageOf<T1>().Values[i], ref StorageOf<T2>().Values[i]);
+            forEach(ref s0.Values[i], ref s1.Values[i], ref s2.Values[i]);
     }
 }
