@@ -283,7 +283,7 @@ public static class ResourceLoader
             }
 
             if (positions == null || normals == null)
-                Debug.Assert(false, "Invalid mesh format");
+                throw new InvalidDataException("Invalid mesh format");
 
             //process position + normal 
             VertexData[] vertices = new VertexData[positions.Length / 3];
@@ -417,11 +417,13 @@ public static class ResourceLoader
         // height.
         font.FontSize = 32.0f;
 
-        byte[] fontData = File.ReadAllBytes(Path.Combine(tempPath, filePath));
+        byte[] fileData = File.ReadAllBytes(Path.Combine(tempPath, filePath));
+        byte[] fontData = GC.AllocateArray<byte>(fileData.Length, pinned: true);
+        fileData.CopyTo(fontData, 0);
 
         stbtt_fontinfo info = new stbtt_fontinfo();
-        // The data is pinned only for initialisation. Later stb calls use pointers into fontData,
-        // which is kept on the FontData so it stays alive.
+        // Later stb calls use pointers into fontData, so it is allocated pinned and kept on the
+        // FontData so it stays alive.
         fixed (byte* p = fontData)
         {
             int numOfFonts = StbTrueType.stbtt_InitFont(info, p, 0);

@@ -70,8 +70,9 @@ public class Scene
     {
 
         //remove from parent
+        // Walks a copy, since the loop removes from the relationships it reads.
         ref Relationship<ChildOf> childOfs = ref child.GetRelationships<ChildOf>();
-        foreach (var childOf in childOfs)
+        foreach (var childOf in childOfs.ToList())
         {
             childOf.Key.RemoveRelationship<ParentOf>(child);
             child.RemoveRelationship<ChildOf>(childOf.Key);

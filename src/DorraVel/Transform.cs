@@ -232,7 +232,7 @@ public struct Transform
         Quaternion q0 = QuaternionFromVectors(new Vector3 (0.0f, 0.0f, 1.0f), front);
 
         //get updated up direction
-        Vector3 vAligned = Vector3.Transform(worldUp, q0);
+        Vector3 vAligned = Vector3.Transform(new Vector3(0.0f, 1.0f, 0.0f), q0);
 
         //rotate to align updated up direction to world up
         Quaternion q1 = QuaternionFromVectors(vAligned, realUp);

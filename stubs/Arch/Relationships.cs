@@ -10,9 +10,9 @@ public class Relationship<T> : IEnumerable<KeyValuePair<Entity, T>>
     internal readonly List<KeyValuePair<Entity, T>> Pairs = [];
 
     /// <summary>
-    /// Enumerates a copy, so the relationships can be removed while they are walked.
+    /// Enumerates the live pairs, so changing them while they are walked throws.
     /// </summary>
-    public IEnumerator<KeyValuePair<Entity, T>> GetEnumerator() => Pairs.ToList().GetEnumerator();
+    public IEnumerator<KeyValuePair<Entity, T>> GetEnumerator() => Pairs.GetEnumerator();
 
     IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
 }

@@ -33,6 +33,8 @@ public unsafe class GL
     public void DeleteBuffers(uint n, uint[] buffers) => gl.DeleteBuffers(n, (ReadOnlySpan<uint>)buffers);
     public void DeleteProgram(uint program) => gl.DeleteProgram(program);
     public void DeleteShader(uint shader) => gl.DeleteShader(shader);
+    public void DeleteQueries(uint n, uint[] ids) => gl.DeleteQueries(n, (ReadOnlySpan<uint>)ids);
+    public void DeleteTransformFeedbacks(uint n, uint[] ids) => gl.DeleteTransformFeedbacks(n, (ReadOnlySpan<uint>)ids);
     public void DeleteTextures(uint n, uint[] textures) => gl.DeleteTextures(n, (ReadOnlySpan<uint>)textures);
     public void DeleteVertexArrays(uint n, uint[] arrays) => gl.DeleteVertexArrays(n, (ReadOnlySpan<uint>)arrays);
     public void DetachShader(uint program, uint shader) => gl.DetachShader(program, shader);

@@ -29,6 +29,11 @@ public class ResourceLoaderTests
         Assert.Equal(new Vector4(0.8f, 0.3f, 0.1f, 1), material.Albedo);
         Assert.Equal(0.1f, material.Metallic);
         Assert.Equal(0.5f, material.Roughness);
+
+        // A primitive without normals is refused as an invalid mesh, not with a null reference.
+        var arrow = File.ReadAllText(Path.Combine(Path.GetTempPath(), "Assets/Arrow.gltf"));
+        File.WriteAllText(Path.Combine(Path.GetTempPath(), "Assets/ArrowWithoutNormals.gltf"), arrow.Replace(", \"NORMAL\": 1", ""));
+        Assert.Throws<InvalidDataException>(() => ResourceLoader.LoadModel("Assets/ArrowWithoutNormals.gltf"));
     }
 
     [Fact]

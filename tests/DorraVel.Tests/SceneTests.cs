@@ -137,6 +137,11 @@ public class TransformTests
         var right = Vector3.Transform(Vector3.UnitX, transform.Rotation);
         Assert.Equal(0, right.Y, 4);
         Assert.True(Vector3.Transform(Vector3.UnitY, transform.Rotation).Y > 0);
+
+        transform.LookAt(new(1, 0, 0), Vector3.UnitZ);
+
+        Near(Vector3.Normalize(new(4, 5, 5)), Vector3.Transform(Vector3.UnitZ, transform.Rotation));
+        Assert.True(Vector3.Transform(Vector3.UnitY, transform.Rotation).Z > 0);
     }
 
     [Fact]
@@ -154,5 +159,6 @@ public class TransformTests
         Assert.Equal(0, centre.X / centre.W, 4);
         Assert.Equal(0, centre.Y / centre.W, 4);
         Assert.True(right.X / right.W > 0);
+        Assert.Equal(CameraType.Orthographic, new OrthographicCamera(800, 600, 0.1f, 1000).GetType());
     }
 }

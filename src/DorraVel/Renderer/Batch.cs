@@ -45,12 +45,12 @@ public unsafe class Batch
         {
             indexBuffer = new IndexBuffer(indexCount * 4, Buffer.Type.DynamicDraw);
             vertexArray.SetIndexBuffer(indexBuffer);
-            indices = new uint[indexCount];
+            indices = GC.AllocateArray<uint>((int)indexCount, pinned: true);
         }
 
         // Sized in floats, which assumes a stride that is a multiple of 4 bytes. A 36-byte stride
-        // with 100 vertices gives 900 floats.
-        vertices = new float[vertexCount * (vertexStride / 4)];
+        // with 100 vertices gives 900 floats. Pinned, so the pointers Begin keeps stay valid.
+        vertices = GC.AllocateArray<float>((int)(vertexCount * (vertexStride / 4)), pinned: true);
         texturesSlots = new Texture[16];
     }
 
@@ -67,7 +67,7 @@ public unsafe class Batch
         vertexArray = new VertexArray(primitive);
         vertexArray.AddVertexBuffer(vertexBuffer);
 
-        vertices = new float[vertexCount * (vertexStride / 4)];
+        vertices = GC.AllocateArray<float>((int)(vertexCount * (vertexStride / 4)), pinned: true);
         texturesSlots = new Texture[16];
     }
 
@@ -76,8 +76,8 @@ public unsafe class Batch
     }
 
     /// <summary>
-    /// The pointers are kept after the fixed blocks end. They stay valid only while the garbage
-    /// collector does not move the arrays.
+    /// The pointers are kept after the fixed blocks end. They stay valid because the arrays are
+    /// allocated pinned.
     /// </summary>
     public void Begin()
     {
@@ -207,8 +207,8 @@ public unsafe class Batch
     }
 
     /// <summary>
-    /// A texture whose ID is already present reuses its slot. Otherwise it takes the next one, and
-    /// nothing here checks against the 16-entry array.
+    /// A texture whose ID is already present reuses its slot. Otherwise it takes the next one; when
+    /// all 16 are in use the batch is flushed first, so callers add a texture before its vertices.
     /// </summary>
     public int AddTexture(Texture texture)
     {
@@ -216,6 +216,8 @@ public unsafe class Batch
 
         if (textureIndex == -1)
         {
+            if (currentTextureSlot == texturesSlots.Length)
+                Flush();
             texturesSlots[currentTextureSlot++] = texture;
             return (int)(currentTextureSlot - 1);
         }

@@ -84,12 +84,9 @@ public class OrthographicCamera : Camera
         UpdateProjection();
     }
 
-    /// <summary>
-    /// Returns Perspective as well.
-    /// </summary>
     public override CameraType GetType()
     {
-        return CameraType.Perspective;
+        return CameraType.Orthographic;
     }
 
     public override void UpdateProjection()

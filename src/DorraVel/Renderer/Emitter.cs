@@ -66,6 +66,8 @@ public unsafe class Emitter
 
     ~Emitter()
     {
+        uint[] ids = [tfo], queries = [qro];
+        GPUContext.Delete(gl => { gl.DeleteTransformFeedbacks(1, ids); gl.DeleteQueries(1, queries); });
     }
 
     public uint ParticleCount()

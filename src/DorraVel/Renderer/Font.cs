@@ -118,10 +118,13 @@ public class Font
     }
 
     /// <summary>
-    /// Valid only for code points 32–127. Anything else is out of range.
+    /// Code points outside 32–127 are not in the atlas; like glyphs the font lacks, they get zero
+    /// size and advance.
     /// </summary>
     public CharInfo GetChar(int unicode)
     {
+        if (unicode < 32 || unicode - 32 >= charsInfo.Count)
+            return new CharInfo { Subtexture = new SubTexture(atlas, Vector2.Zero, Vector2.Zero) };
         return charsInfo[unicode - 32];
     }
 

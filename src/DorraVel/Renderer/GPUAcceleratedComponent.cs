@@ -36,6 +36,8 @@ public abstract class GPUAcceleratedComponent : OpenGlControlBase, INotifyProper
         Renderer2D.Init();
 
         OnInit();
+        // A control put back into the tree runs this again; the handler stays attached once.
+        SizeChanged -= OnSizeChanged;
         SizeChanged += OnSizeChanged;
     }
 
@@ -51,6 +53,7 @@ public abstract class GPUAcceleratedComponent : OpenGlControlBase, INotifyProper
         Time.End();
         Time.Begin();
         CheckError(gl);
+        GPUContext.RunPendingDeletes();
 
         // Bounds are in device-independent units, so they are scaled to physical pixels. Width 400
         // at density 2 gives 800.

@@ -1,3 +1,4 @@
+using System.Collections.Concurrent;
 using Silk.NET.OpenGLES;
 
 namespace DorraVel.Renderer;
@@ -16,5 +17,24 @@ public static class GPUContext
         // Repeated calls are ignored once a context is stored.
         if (GPUContext.gl == null)
             GPUContext.gl = gl;
+    }
+
+    /// <summary>
+    /// Deletions asked for by finalizers, which run on a thread without a current GL context.
+    /// </summary>
+    private static readonly ConcurrentQueue<Action<GL>> pendingDeletes = new();
+
+    public static void Delete(Action<GL> delete)
+    {
+        pendingDeletes.Enqueue(delete);
+    }
+
+    /// <summary>
+    /// Runs the queued deletions; called on the render thread while the context is current.
+    /// </summary>
+    public static void RunPendingDeletes()
+    {
+        while (pendingDeletes.TryDequeue(out var delete))
+            delete(gl);
     }
 }

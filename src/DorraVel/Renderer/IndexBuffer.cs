@@ -31,7 +31,7 @@ public class IndexBuffer
     ~IndexBuffer()
     {
         uint ibo = this.ibo;
-        GPUContext.GL.DeleteBuffers(1, [ibo]);
+        GPUContext.Delete(gl => gl.DeleteBuffers(1, [ibo]));
     }
 
     public void Bind()

@@ -102,8 +102,8 @@ public static class PrimitiveRenderer
     }
 
     /// <summary>
-    /// Like Begin, this overwrites the saved depth state but never restores it itself; a later End
-    /// restores it.
+    /// Applies the configured depth state for its draws and puts the caller's back afterwards,
+    /// leaving the state that Begin saved for End.
     /// </summary>
     public static void Draw(Camera camera, Transform transform, int t = 0)
     {
@@ -115,7 +115,8 @@ public static class PrimitiveRenderer
 
         GPUContext.GL.LineWidth(10);
 
-        SaveState(ref renderState);
+        PrimitiveRendererConfiguration callerState = new();
+        SaveState(ref callerState);
         MakeState(configuration);
 
         Matrix4x4 projection_view = camera.GetProjectionViewMatrix(transform);
@@ -131,6 +132,8 @@ public static class PrimitiveRenderer
         // identity.
         triangleBatchShader.SetMatrix4f("uv_transform", Matrix4x4.CreateTranslation(t, 0, t));
         triangleBatch.Draw();
+
+        MakeState(callerState);
     }
 
     public static unsafe void DrawLine(Vector3 point1, Vector3 point2, Vector4 color)
@@ -174,9 +177,8 @@ public static class PrimitiveRenderer
             Debug.Assert(false, "Unsuported triangulate mesh form 4+ points...");
         }
 
-        // The space check is sized by two LineVertex, which has the same layout as one
-        // TriangleVertex pair, not by the up to two whole triangles added below.
-        if (!triangleBatch.HasVertexSpace((uint)(2 * sizeof(LineVertex))))
+        // The space check is sized by the up to two whole triangles added below.
+        if (!triangleBatch.HasVertexSpace((uint)(2 * sizeof(Triangle))))
         {
             triangleBatch.Flush();
         }

@@ -323,9 +323,15 @@ public class Renderer2D
         DrawRect(position, size, new Vector4(1, 1, 1, 1), texture.GetTexture(), texture.GetTextureCoordinates());
     }
 
-    public static void DrawRect(Vector2 position, Vector2 size, Vector4 color, Texture texture, Vector2[] textureCoordinates)
+    public static unsafe void DrawRect(Vector2 position, Vector2 size, Vector4 color, Texture texture, Vector2[] textureCoordinates)
     {
         Report.IfNull(rectBatch, "PrimitiveRender não inicializado...");
+
+        // A full batch is flushed first, so the texture below takes its slot in the new one.
+        if (!rectBatch.HasSpace((uint)(4 * sizeof(RectVertex)), (4/2*3) * sizeof(uint)))
+        {
+            rectBatch.Flush();
+        }
 
         // The texture is registered before building vertices because its slot id is written into
         // each vertex.

@@ -39,7 +39,16 @@ namespace DorraVel.Renderer
         public Shader(string vertexShaderSource, string fragmentShaderSource, List<string> outVariables)
         {
             uint vertexShader = LoadShader(ShaderType.VertexShader, vertexShaderSource);
-            uint fragmentShader = LoadShader(ShaderType.FragmentShader, fragmentShaderSource);
+            uint fragmentShader;
+            try
+            {
+                fragmentShader = LoadShader(ShaderType.FragmentShader, fragmentShaderSource);
+            }
+            catch
+            {
+                GPUContext.GL.DeleteShader(vertexShader);
+                throw;
+            }
 
             spo = GPUContext.GL.CreateProgram();
             GPUContext.GL.AttachShader(spo, vertexShader);
@@ -48,12 +57,15 @@ namespace DorraVel.Renderer
                 GPUContext.GL.TransformFeedbackVaryings(spo, (uint)outVariables.Count, outVariables.ToArray(), TransformFeedbackBufferMode.InterleavedAttribs);
             GPUContext.GL.LinkProgram(spo);
 
-            // A zero link status throws with the program info log, and the compiled shaders are
-            // then left undeleted.
+            // A zero link status throws with the program info log after deleting the compiled
+            // shaders; the finalizer deletes the program.
             GPUContext.GL.GetProgram(spo, GLEnum.LinkStatus, out int success);
             if (success == 0)
             {
-                throw new Exception("Program failed to link with error: " + GPUContext.GL.GetProgramInfoLog(spo));
+                string log = GPUContext.GL.GetProgramInfoLog(spo);
+                GPUContext.GL.DeleteShader(vertexShader);
+                GPUContext.GL.DeleteShader(fragmentShader);
+                throw new Exception("Program failed to link with error: " + log);
             }
 
             // After a successful link the shader objects are no longer needed; detaching before
@@ -66,11 +78,13 @@ namespace DorraVel.Renderer
         }
 
         /// <summary>
-        /// Runs on the finalizer thread, where the GL context may not be current.
+        /// The deletion is handed to the render thread, since the finalizer thread has no current
+        /// GL context.
         /// </summary>
         ~Shader()
         {
-            GPUContext.GL.DeleteProgram(spo);
+            uint spo = this.spo;
+            GPUContext.Delete(gl => gl.DeleteProgram(spo));
         }
 
         public void Bind()
@@ -152,6 +166,7 @@ namespace DorraVel.Renderer
             string log = GPUContext.GL.GetShaderInfoLog(dummy);
             if (!string.IsNullOrWhiteSpace(log))
             {
+                GPUContext.GL.DeleteShader(dummy);
                 throw new Exception($"Error compiling shader of type {type}, failed with error {log}");
             }
 

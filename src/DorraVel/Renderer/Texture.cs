@@ -256,6 +256,12 @@ namespace DorraVel.Renderer
             {
                 GPUContext.GL.GenerateMipmap(TextureTarget.TextureCubeMap);
             }
+            else
+            {
+                // The base level is the only one, so a mipmap filter still finds the texture
+                // complete.
+                GPUContext.GL.TexParameter(TextureTarget.TextureCubeMap, TextureParameterName.TextureMaxLevel, 0);
+            }
 
             // Width and height come from face zero; the other faces are expected to match.
             width = images[0].Width;
@@ -294,6 +300,12 @@ namespace DorraVel.Renderer
             {
                 GPUContext.GL.GenerateMipmap(TextureTarget.TextureCubeMap);
             }
+            else
+            {
+                // The base level is the only one, so a mipmap filter still finds the texture
+                // complete.
+                GPUContext.GL.TexParameter(TextureTarget.TextureCubeMap, TextureParameterName.TextureMaxLevel, 0);
+            }
 
             width = images[0].Width;
             height = images[0].Height;
@@ -307,8 +319,7 @@ namespace DorraVel.Renderer
         /// </summary>
         public unsafe Texture(FloatImageData[][] images, TextureSampling textureSampling)
         {
-            // This check demands at least two levels, so a lone base level fails in debug builds.
-            Debug.Assert(images.Length > 1, "Skybox without base level");
+            Debug.Assert(images.Length > 0, "Skybox without base level");
             Debug.Assert(images[0].Length == 6, "Skybox without 6 images in mipmap");
 
             var levels = images.Length;
@@ -354,13 +365,13 @@ namespace DorraVel.Renderer
         }
 
         /// <summary>
-        /// Finalizer cleanup on the GC thread; the default constructor leaves tbo at zero, which GL
-        /// ignores when deleting.
+        /// Finalizer cleanup, handed to the render thread; the default constructor leaves tbo at
+        /// zero, which GL ignores when deleting.
         /// </summary>
         ~Texture()
         {
             uint[] ids = [ tbo ];
-            GPUContext.GL.DeleteTextures (1, ids);
+            GPUContext.Delete(gl => gl.DeleteTextures (1, ids));
         }
 
         public uint GetID()

@@ -32,7 +32,7 @@ namespace DorraVel.Renderer
         ~VertexArray()
         {
             uint[] ids = [vao];
-            GPUContext.GL.DeleteVertexArrays(1, ids);
+            GPUContext.Delete(gl => gl.DeleteVertexArrays(1, ids));
         }
 
         public void Bind()

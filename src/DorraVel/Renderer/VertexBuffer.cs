@@ -42,12 +42,12 @@ namespace DorraVel.Renderer
         }
 
         /// <summary>
-        /// Deleted on the finalizer thread, where the GL context may not be current.
+        /// Deleted on the render thread, since the finalizer thread has no current GL context.
         /// </summary>
         ~VertexBuffer()
         {
             uint[] ids = [vbo];
-            GPUContext.GL.DeleteBuffers(1, ids);
+            GPUContext.Delete(gl => gl.DeleteBuffers(1, ids));
         }
 
         public void Bind()

@@ -9,6 +9,7 @@ namespace Solribex.Presentation.View.DorraVel.Scripts;
 public class Cursor : Behaviour
 {
     private Vector3 currentPosition = new();
+    private readonly object positionLock = new();
 
     public override void OnCreate()
     {
@@ -21,17 +22,23 @@ public class Cursor : Behaviour
 
     public override void OnUpdate()
     {
-        var x = currentPosition.X;
+        // One sample is read whole under the lock, since the timer writes it on another thread.
+        Vector3 position;
+        lock (positionLock)
+            position = currentPosition;
+        var x = position.X;
         // The track's Y is negated into world Z, and its Z component holds the heading in radians,
         // used as yaw.
-        var y = -currentPosition.Y;
+        var y = -position.Y;
         ref var transform = ref Get<TransformComponent>();
-        transform.localTransform.Rotation = Quaternion.CreateFromYawPitchRoll(-currentPosition.Z, 0, 0);
+        transform.localTransform.Rotation = Quaternion.CreateFromYawPitchRoll(-position.Z, 0, 0);
         transform.localTransform.Position = new Vector3(x, 0, y);
     }
 
     private void TimerElapsed(object? sender, ElapsedEventArgs e)
     {
-        currentPosition = Simulator.GPSPosition();
+        var position = Simulator.GPSPosition();
+        lock (positionLock)
+            currentPosition = position;
     }
 }
