@@ -1,6 +1,7 @@
 using System.Diagnostics;
 using System.Globalization;
 using System.Numerics;
+using System.Runtime.CompilerServices;
 using Arch.Core.Extensions;
 using Avalonia;
 using Avalonia.Controls;
@@ -9,6 +10,8 @@ using Avalonia.Controls.Primitives;
 using Avalonia.Interactivity;
 using Avalonia.LogicalTree;
 using Avalonia.Media.Imaging;
+using Avalonia.OpenGL;
+using Avalonia.Rendering.Composition;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using DorraVel.Components;
@@ -182,6 +185,67 @@ public class WindowTests(ProgramWindow program)
             Assert.False(OnUI(() => bar.IsExpanded || bar.Items.Cast<Button>().Any(button => button.IsEffectivelyVisible)));
         }
         Assert.Equal(2, bars.Count);
+    }
+
+    /// <summary>
+    /// Runs the action on the UI thread in a GL context of its own that shares the view's objects.
+    /// </summary>
+    private void InSharedContext(Action<Silk.NET.OpenGL.GL> action) => Dispatcher.UIThread.InvokeAsync(async () =>
+    {
+        var compositor = ElementComposition.GetElementVisual(program.Map3D)!.Compositor;
+        var sharing = (IOpenGlTextureSharingRenderInterfaceContextFeature)(await compositor.TryGetRenderInterfaceFeature(typeof(IOpenGlTextureSharingRenderInterfaceContextFeature)))!;
+        using var context = sharing.CreateSharedContext()!;
+        using (context.MakeCurrent())
+            action(Silk.NET.OpenGL.GL.GetApi(context.GlInterface.GetProcAddress));
+    }).GetAwaiter().GetResult();
+
+    [MethodImpl(MethodImplOptions.NoInlining)]
+    private static uint DroppedTexture() => new Texture(1, 1, TextureSampling.Hard()).GetID();
+
+    [Fact]
+    public void FontsBatchesAndTexturesOutsideTheViewsFrame()
+    {
+        uint texture = 0;
+        InSharedContext(gl =>
+        {
+            var font = new Font(ResourceLoader.LoadFont("Assets/Roboto-Regular.ttf"));
+            Assert.True(font.TextWidth("UV") > 0);
+            Assert.Equal(font.TextWidth("UV"), font.TextWidth("U\tV\n"));
+
+            // The rect batch has 16 texture slots and room for 20000 rects; past either it is
+            // flushed first, so nothing is written past its arrays.
+            Renderer2D.Begin(new OrthographicCamera(100, 100, 0.1f, 1000), new());
+            for (int i = 0; i < 17; i++)
+                Renderer2D.DrawRect(Vector2.Zero, Vector2.One, new Texture(1, 1, TextureSampling.Hard()));
+            for (int i = 0; i < 20001; i++)
+                Renderer2D.DrawRect(Vector2.Zero, Vector2.One, Vector4.One);
+            Renderer2D.End();
+
+            // Three vertices short of full, the triangle batch is flushed before a quad's six, so
+            // no upload runs past its buffer. The draws go to a framebuffer of this context's own.
+            gl.BindFramebuffer(Silk.NET.OpenGL.FramebufferTarget.Framebuffer, gl.GenFramebuffer());
+            gl.FramebufferTexture2D(Silk.NET.OpenGL.FramebufferTarget.Framebuffer, Silk.NET.OpenGL.FramebufferAttachment.ColorAttachment0,
+                Silk.NET.OpenGL.TextureTarget.Texture2D, new Texture(1, 1, TextureSampling.Hard()).GetID(), 0);
+            PrimitiveRenderer.Init();
+            while (gl.GetError() != Silk.NET.OpenGL.GLEnum.NoError) { }
+            PrimitiveRenderer.Begin(new OrthographicCamera(100, 100, 0.1f, 1000), new());
+            Vector3[] quad = [Vector3.Zero, Vector3.UnitX, Vector3.One, Vector3.UnitY];
+            for (int i = 0; i < 9999; i++)
+                PrimitiveRenderer.DrawPolygon(quad, Vector4.One);
+            PrimitiveRenderer.DrawPolygon(quad[..3], Vector4.One);
+            PrimitiveRenderer.DrawPolygon(quad, Vector4.One);
+            PrimitiveRenderer.End();
+            Assert.Equal(Silk.NET.OpenGL.GLEnum.NoError, gl.GetError());
+
+            texture = DroppedTexture();
+            Assert.True(gl.IsTexture(texture));
+        });
+
+        // A collected texture is deleted in the view's next frame, where a context is current.
+        GC.Collect();
+        GC.WaitForPendingFinalizers();
+        Thread.Sleep(500);
+        InSharedContext(gl => Assert.False(gl.IsTexture(texture)));
     }
 
     private static ImageResult Render(Control control, int width, int height)
