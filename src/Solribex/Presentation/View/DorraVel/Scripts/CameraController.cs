@@ -13,6 +13,9 @@ namespace Solribex.Presentation.View.DorraVel.Scripts;
 /// </summary>
 class CameraController : Behaviour
 {
+    /// <summary>
+    /// Ortographic is spelled that way in this enum; code that refers to it must use this name.
+    /// </summary>
     enum CameraView
     {
         Perspective,
