@@ -84,10 +84,9 @@ public class Scene
     }
 
     /// <summary>
-    /// The parameter root shadows the field. this.root is the scene root, while root is the parent
-    /// being appended to.
+    /// this.root is the scene root, while parent is the entity being appended to.
     /// </summary>
-    private Entity Append(NodeData node, Entity root)
+    private Entity Append(NodeData node, Entity parent)
     {
         //create node entity
         Entity nodeEntity = CreateEntity(node.Name);
@@ -96,14 +95,14 @@ public class Scene
         nodeTransform.localTransform = node.Transform;
         // The world transform is computed once from the parent's world transform at append time.
         // It does not follow later changes to the parent.
-        nodeTransform.worldTransform = node.Transform.Apply(root.Get<TransformComponent>().worldTransform);
+        nodeTransform.worldTransform = node.Transform.Apply(parent.Get<TransformComponent>().worldTransform);
 
         //reparent
         this.root.RemoveRelationship<ParentOf>(nodeEntity);
         nodeEntity.RemoveRelationship<ChildOf>(this.root);
 
-        root.AddRelationship<ParentOf>(nodeEntity);
-        nodeEntity.AddRelationship<ChildOf>(root);
+        parent.AddRelationship<ParentOf>(nodeEntity);
+        nodeEntity.AddRelationship<ChildOf>(parent);
 
 
         //create meshs
@@ -160,11 +159,11 @@ public class Scene
 
         if(root.HasRelationship<ParentOf>())
         {
-            ref Relationship<ParentOf> parents = ref root.GetRelationships<ParentOf>();
+            ref Relationship<ParentOf> children = ref root.GetRelationships<ParentOf>();
 
-            foreach (var parent in parents)
+            foreach (var child in children)
             {
-                SetVisible(parent.Key, isVisible);
+                SetVisible(child.Key, isVisible);
             }
         }
     }
@@ -193,11 +192,11 @@ public class Scene
 
         if (root.HasRelationship<ParentOf>())
         {
-            ref Relationship<ParentOf> parents = ref root.GetRelationships<ParentOf>();
+            ref Relationship<ParentOf> children = ref root.GetRelationships<ParentOf>();
 
-            foreach (var parent in parents)
+            foreach (var child in children)
             {
-                FindEntitiesStarts(parent.Key, name, entities);
+                FindEntitiesStarts(child.Key, name, entities);
             }
         }
 

@@ -159,18 +159,18 @@ namespace DorraVel.Renderer
         /// </summary>
         private uint LoadShader(ShaderType type, string src)
         {
-            uint dummy = GPUContext.GL.CreateShader(type);
-            GPUContext.GL.ShaderSource(dummy, src);
-            GPUContext.GL.CompileShader(dummy);
+            uint shader = GPUContext.GL.CreateShader(type);
+            GPUContext.GL.ShaderSource(shader, src);
+            GPUContext.GL.CompileShader(shader);
 
-            string log = GPUContext.GL.GetShaderInfoLog(dummy);
+            string log = GPUContext.GL.GetShaderInfoLog(shader);
             if (!string.IsNullOrWhiteSpace(log))
             {
-                GPUContext.GL.DeleteShader(dummy);
+                GPUContext.GL.DeleteShader(shader);
                 throw new Exception($"Error compiling shader of type {type}, failed with error {log}");
             }
 
-            return dummy;
+            return shader;
         }
     }
 }

@@ -125,12 +125,12 @@ public class TractorConfiguration : GPUAcceleratedComponent
         camera.Add(new ScriptComponet { behaviour = CameraController });
         CameraController.OnCreate();
 
-        var meshEntity = ResourceLoader.LoadModel("Assets/Arrow.gltf");
+        var model = ResourceLoader.LoadModel("Assets/Arrow.gltf");
 
-        scene.Append(meshEntity);
+        scene.Append(model);
 
         // Outline points are unit offsets scaled by 800 pixels; (-0.5, -0.5) becomes (-400, -400).
-        var l1 = new Vector2[] {
+        var outline = new Vector2[] {
             new Vector2(-0.5f, -0.5f) * 800,
             new Vector2(-0.5f, 0.5f) * 800,
             new Vector2(0, 0.25f) * 800,
@@ -141,7 +141,7 @@ public class TractorConfiguration : GPUAcceleratedComponent
 
         // The polyline is turned into triangle vertices once, 10 pixels wide with mitred joints,
         // butt caps and no closing segment, and drawn every frame.
-        vertices = Polyline2D.Create(l1, 10, Polyline2D.JointStyle.MITER, Polyline2D.EndCapStyle.BUTT, false);
+        vertices = Polyline2D.Create(outline, 10, Polyline2D.JointStyle.MITER, Polyline2D.EndCapStyle.BUTT, false);
 
         DebugSystem.ListEntities();
 
@@ -195,13 +195,13 @@ public class TractorConfiguration : GPUAcceleratedComponent
 
         particleRenderShader.Bind();
 
-        ref var camera2 = ref camera.Get<Camera>();
-        ref var cameraTransform2 = ref camera.Get<TransformComponent>();
+        ref var mainCamera = ref camera.Get<Camera>();
+        ref var cameraTransform = ref camera.Get<TransformComponent>();
         
 
         // The view-projection matrix is read from the camera entity each frame, so changes to its
         // camera or transform show up at once.
-        particleRenderShader.SetMatrix4f("projectionView", camera2.GetProjectionViewMatrix(cameraTransform2.worldTransform));
+        particleRenderShader.SetMatrix4f("projectionView", mainCamera.GetProjectionViewMatrix(cameraTransform.worldTransform));
         particleRenderShader.SetMatrix4f("model", Matrix4x4.Identity);
 
         particleTexture.Bind();
@@ -216,11 +216,8 @@ public class TractorConfiguration : GPUAcceleratedComponent
 
         gridShader.Bind();
 
-        ref var camera3 = ref camera.Get<Camera>();
-        ref var cameraTransform3 = ref camera.Get<TransformComponent>();
-
-        gridShader.SetMatrix4f("projectionView", camera3.GetProjectionViewMatrix(cameraTransform3.worldTransform));
-        gridShader.SetVector4f("cameraPos", new Vector4(cameraTransform3.worldTransform.Position, 1));
+        gridShader.SetMatrix4f("projectionView", mainCamera.GetProjectionViewMatrix(cameraTransform.worldTransform));
+        gridShader.SetVector4f("cameraPos", new Vector4(cameraTransform.worldTransform.Position, 1));
 
         // The grid draws as two triangles, with its placement coming from the grid shader and the
         // uniforms above.
