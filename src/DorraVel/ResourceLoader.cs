@@ -426,7 +426,7 @@ public static class ResourceLoader
         // FontData so it stays alive.
         fixed (byte* p = fontData)
         {
-            int numOfFonts = StbTrueType.stbtt_InitFont(info, p, 0);
+            StbTrueType.stbtt_InitFont(info, p, 0);
         }
 
         int ascent, descent, lineGap;

@@ -28,9 +28,6 @@ public struct Transform
 
     public Transform(Vector3 position, Quaternion rotation, Vector3 scale)
     {
-        Position = new Vector3(0f);
-        Rotation = Quaternion.Identity;
-        Scale = new Vector3(1f);
         Position = position;
         Rotation = rotation;
         Scale = scale;

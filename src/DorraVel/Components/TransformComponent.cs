@@ -21,9 +21,6 @@ public struct TransformComponent
     /// </summary>
     public TransformComponent(Transform transform)
     {
-        localTransform = new();
-        worldTransform = new();
-
         localTransform = transform;
         worldTransform = localTransform;
     }
