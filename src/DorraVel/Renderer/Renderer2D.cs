@@ -226,10 +226,6 @@ public class Renderer2D
         Report.IfNull(lineBatch, "PrimitiveRender não inicializado...");
         Report.IfNull(rectBatch, "PrimitiveRender não inicializado...");
 
-        Report.IfNull(triangleBatch, "PrimitiveRender não inicializado...");
-        Report.IfNull(lineBatch, "PrimitiveRender não inicializado...");
-        Report.IfNull(rectBatch, "PrimitiveRender não inicializado...");
-
         triangleBatch.Flush();
         lineBatch.Flush();
         rectBatch.Flush();
